@@ -57,6 +57,7 @@ namespace Rhino.Geometry
             List<Point3d> corners = faces.SelectMany(f => f.Corners).ToList();
             if (corners.Count == 0)
             {
+                // No polygon faces (a cylinder): an invalid box.
                 return new BoundingBox(new Point3d(1, 1, 1), new Point3d(0, 0, 0));
             }
             return new BoundingBox(
