@@ -95,7 +95,7 @@ namespace DogboneDaddy
         // Normal of the largest planar face cluster of a closed solid.
         public static Vector3d? DetectSlabAxis(Brep brep, double tol)
         {
-            var clusterNormals = new List<Tuple<double, Vector3d>>();
+            var clusterNormals = new List<Vector3d>();
             var clusterAreas = new List<double>();
             // Planar normals within 2 degrees of each other, or of each other's opposite, join one
             // cluster.
@@ -123,7 +123,7 @@ namespace DogboneDaddy
                 {
                     // Abs lets opposite faces, such as a slab's top and bottom, add into the same
                     // cluster.
-                    if (Math.Abs(n * clusterNormals[i].Item2) > cosThreshold)
+                    if (Math.Abs(n * clusterNormals[i]) > cosThreshold)
                     {
                         clusterAreas[i] += area;
                         merged = true;
@@ -132,9 +132,8 @@ namespace DogboneDaddy
                 }
                 if (!merged)
                 {
-                    // The cluster's direction is the normal of its first face. The ranking uses
-                    // clusterAreas, not Item1.
-                    clusterNormals.Add(Tuple.Create(area, n));
+                    // The cluster's direction is the normal of its first face.
+                    clusterNormals.Add(n);
                     clusterAreas.Add(area);
                 }
             }
@@ -151,7 +150,7 @@ namespace DogboneDaddy
                     best = i;
                 }
             }
-            Vector3d axis = clusterNormals[best].Item2;
+            Vector3d axis = clusterNormals[best];
             axis.Unitize();
             return axis;
         }
@@ -192,7 +191,7 @@ namespace DogboneDaddy
             {
                 n.Reverse();
             }
-            return n.Unitize() ? (Vector3d?)n : null;
+            return n.Unitize() ? n : null;
         }
 
         // Unit direction tangent to `face` through pt, perpendicular to the
@@ -333,7 +332,7 @@ namespace DogboneDaddy
                 if (opening.Length < 1e-9) continue; // opposed directions
                 opening.Unitize();
 
-                System.Nullable<bool> concaveAtCorner = ConcavityVote(brep, pt, opening, r, tol);
+                bool? concaveAtCorner = ConcavityVote(brep, pt, opening, r, tol);
 
                 if (concaveAtCorner == true)
                 {
@@ -395,7 +394,7 @@ namespace DogboneDaddy
                 // For the Tbone style the center moves r along whichever face direction lines up
                 // better with the Tbone axis. With zero overcut the circle passes through the
                 // corner edge and reaches only along that one wall.
-                center = stem * r + -info.Opening * overcut;
+                center = stem * r - info.Opening * overcut;
             }
             else
             {
@@ -649,7 +648,7 @@ namespace DogboneDaddy
                 // The diameter is saved together with the unit system it was entered in, so a
                 // saved 0.125 with inch units becomes 3.175 in a millimeter document. If either
                 // value is missing, the 1/8" default stays.
-                r = savedDiam * RhinoMath.UnitScale((UnitSystem)(byte)savedUnits, doc.ModelUnitSystem);
+                r = savedDiam * RhinoMath.UnitScale((UnitSystem)savedUnits, doc.ModelUnitSystem);
             }
             double overcut = Math.Max(0.0, settings.GetDouble("Overcut", 0.0));
             int styleIdx = Clamp(settings.GetInteger("Style", 0), DogboneCore.Styles.Length);
@@ -706,7 +705,7 @@ namespace DogboneDaddy
 
             var go2 = new GetObject();
             go2.SetCommandPrompt("Select closed polysurfaces to dogbone");
-            go2.GeometryFilter = Rhino.DocObjects.ObjectType.Brep | Rhino.DocObjects.ObjectType.Extrusion;
+            go2.GeometryFilter = ObjectType.Brep | ObjectType.Extrusion;
             go2.GroupSelect = true;
             go2.SubObjectSelect = false;
             // At least one object must be picked. There is no upper limit.
@@ -814,8 +813,8 @@ namespace DogboneDaddy
                     // Counts cutters after merging, so merged collinear edges count as one relief.
                     totalCorners += cutters.Count;
                     modified++;
-                    RhinoApp.WriteLine(string.Format("  Object {0}: {1} dogbone(s) on cut axis {2} ({3} parallel edges scanned).",
-                        i + 1, cutters.Count, DogboneCore.AxisLabel(chosenAxis), parallel));
+                    RhinoApp.WriteLine("  Object {0}: {1} dogbone(s) on cut axis {2} ({3} parallel edges scanned).",
+                        i + 1, cutters.Count, DogboneCore.AxisLabel(chosenAxis), parallel);
                 }
             }
             finally
