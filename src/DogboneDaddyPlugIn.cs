@@ -68,12 +68,12 @@ namespace DogboneDaddy
         {
             // Scale from inches to model units. A bad scale falls back to 3.175, which assumes
             // millimeters.
-            double perEighth = RhinoMath.UnitScale(UnitSystem.Inches, doc.ModelUnitSystem);
-            if (perEighth <= 0 || double.IsNaN(perEighth))
+            double perInch = RhinoMath.UnitScale(UnitSystem.Inches, doc.ModelUnitSystem);
+            if (perInch <= 0 || double.IsNaN(perInch))
             {
                 return 3.175;
             }
-            return 0.125 * perEighth;
+            return 0.125 * perInch;
         }
 
         // --- slab-axis detection -------------------------------------------
@@ -216,11 +216,11 @@ namespace DogboneDaddy
             };
             int inPlus = 0;
             int inMinus = 0;
-            foreach (double len in new[] { 1.0, -1.0 })
+            foreach (double side in new[] { 1.0, -1.0 })
             {
-                foreach (double frac in probes)
+                foreach (double dist in probes)
                 {
-                    Point3d probe = pt + inward * (len * frac);
+                    Point3d probe = pt + inward * (side * dist);
                     double u, v;
                     if (!face.ClosestPoint(probe, out u, out v))
                     {
@@ -233,7 +233,7 @@ namespace DogboneDaddy
                     {
                         continue;
                     }
-                    if (len > 0) inPlus++; else inMinus++;
+                    if (side > 0) inPlus++; else inMinus++;
                 }
             }
             if (inPlus > inMinus) return inward;
@@ -407,16 +407,16 @@ namespace DogboneDaddy
             // Ends that face open space get a small stub so the cut clears
             // the surface; ends proven enclosed stay flush.
             double stub = info.Len * 0.02 + 50.0 * tol;
-            double extendedC0 = stub;
-            double extendedC1 = stub;
+            double extendP0 = stub;
+            double extendP1 = stub;
             // Without a brep both ends get the stub.
             if (brep != null)
             {
-                extendedC0 = EndIsOpen(brep, info.P0, -info.Axis, center, r, tol) ? stub : 0.0;
-                extendedC1 = EndIsOpen(brep, info.P1, info.Axis, center, r, tol) ? stub : 0.0;
+                extendP0 = EndIsOpen(brep, info.P0, -info.Axis, center, r, tol) ? stub : 0.0;
+                extendP1 = EndIsOpen(brep, info.P1, info.Axis, center, r, tol) ? stub : 0.0;
             }
-            Point3d start = info.P0 - info.Axis * extendedC0 + center;
-            double totalLen = info.Len + extendedC0 + extendedC1;
+            Point3d start = info.P0 - info.Axis * extendP0 + center;
+            double totalLen = info.Len + extendP0 + extendP1;
 
             var plane = new Plane(start, info.Axis);
             var circle = new Circle(plane, r);
@@ -638,9 +638,8 @@ namespace DogboneDaddy
             double tol = doc.ModelAbsoluteTolerance;
             PersistentSettings settings = DogboneDaddyPlugIn.Instance.Settings;
 
-            // Here r holds a diameter, not a radius. It seeds the ToolDiameter option and is
-            // halved only after the loop.
-            double r = DogboneCore.DefaultToolDiameter(doc);
+            // The diameter seeds the ToolDiameter option and is halved only after the loop.
+            double diameter = DogboneCore.DefaultToolDiameter(doc);
             int savedUnits = settings.GetInteger("ToolDiameterUnits", -1);
             double savedDiam = settings.GetDouble("ToolDiameter", -1.0);
             if (savedDiam > 0 && savedUnits >= 0)
@@ -648,7 +647,7 @@ namespace DogboneDaddy
                 // The diameter is saved together with the unit system it was entered in, so a
                 // saved 0.125 with inch units becomes 3.175 in a millimeter document. If either
                 // value is missing, the 1/8" default stays.
-                r = savedDiam * RhinoMath.UnitScale((UnitSystem)savedUnits, doc.ModelUnitSystem);
+                diameter = savedDiam * RhinoMath.UnitScale((UnitSystem)savedUnits, doc.ModelUnitSystem);
             }
             double overcut = Math.Max(0.0, settings.GetDouble("Overcut", 0.0));
             int styleIdx = Clamp(settings.GetInteger("Style", 0), DogboneCore.Styles.Length);
@@ -657,7 +656,7 @@ namespace DogboneDaddy
 
             // --- settings loop: set options, Enter picks the parts --------
 
-            var diamOpt = new OptionDouble(r, tol, 1e6);
+            var diamOpt = new OptionDouble(diameter, tol, 1e6);
             var overOpt = new OptionDouble(overcut, 0.0, 1e6);
             GetResult optRes;
 
@@ -703,13 +702,13 @@ namespace DogboneDaddy
                 return Result.Cancel;
             }
 
-            var go2 = new GetObject();
-            go2.SetCommandPrompt("Select closed polysurfaces to dogbone");
-            go2.GeometryFilter = ObjectType.Brep | ObjectType.Extrusion;
-            go2.GroupSelect = true;
-            go2.SubObjectSelect = false;
+            var getParts = new GetObject();
+            getParts.SetCommandPrompt("Select closed polysurfaces to dogbone");
+            getParts.GeometryFilter = ObjectType.Brep | ObjectType.Extrusion;
+            getParts.GroupSelect = true;
+            getParts.SubObjectSelect = false;
             // At least one object must be picked. There is no upper limit.
-            GetResult pick = go2.GetMultiple(1, 0);
+            GetResult pick = getParts.GetMultiple(1, 0);
             if (pick != GetResult.Object)
             {
                 return Result.Cancel;
@@ -717,11 +716,10 @@ namespace DogboneDaddy
 
             // --- values chosen ---------------------------------------------
 
-            r = diamOpt.CurrentValue;
+            diameter = diamOpt.CurrentValue;
             overcut = overOpt.CurrentValue;
-            // The core works with the cutter radius: a 3.175 diameter gives rMax 1.5875. From here
-            // on, r holds the diameter and rMax the radius.
-            double rMax = r * 0.5;
+            // The core works with the cutter radius: a 3.175 diameter gives a radius of 1.5875.
+            double radius = diameter * 0.5;
             string style = DogboneCore.Styles[styleIdx];
             string cutAxisName = DogboneCore.CutAxes[cutIdx];
             Vector3d tboneAxis = DogboneCore.AxisVec(DogboneCore.TboneAxes[tboneIdx]);
@@ -729,7 +727,7 @@ namespace DogboneDaddy
 
             // Settings are saved once parts are picked, before any geometry is processed, and
             // stored in current document units.
-            settings.SetDouble("ToolDiameter", r);
+            settings.SetDouble("ToolDiameter", diameter);
             settings.SetInteger("ToolDiameterUnits", (int)doc.ModelUnitSystem);
             settings.SetDouble("Overcut", overcut);
             settings.SetInteger("Style", styleIdx);
@@ -740,20 +738,20 @@ namespace DogboneDaddy
             int modified = 0;
             int skippedOpen = 0;
             int booleanFails = 0;
-            bool progress = go2.ObjectCount > 1;
+            bool progress = getParts.ObjectCount > 1;
             if (progress)
             {
-                Rhino.UI.StatusBar.ShowProgressMeter(0, go2.ObjectCount, "Dogbone Daddy", true, true);
+                Rhino.UI.StatusBar.ShowProgressMeter(0, getParts.ObjectCount, "Dogbone Daddy", true, true);
             }
             try
             {
-                for (int i = 0; i < go2.ObjectCount; i++)
+                for (int i = 0; i < getParts.ObjectCount; i++)
                 {
                     if (progress)
                     {
                         Rhino.UI.StatusBar.UpdateProgressMeter(i, true);
                     }
-                    ObjRef objRef = go2.Object(i);
+                    ObjRef objRef = getParts.Object(i);
                     Brep brep = objRef.Brep();
                     if (brep == null) continue;
 
@@ -775,7 +773,7 @@ namespace DogboneDaddy
                     {
                         int p;
                         List<Brep> got = DogboneCore.CuttersForAxis(
-                            brep, cand, angleTol, tol, rMax, overcut, style, tboneAxis, out p);
+                            brep, cand, angleTol, tol, radius, overcut, style, tboneAxis, out p);
                         if (got.Count > 0)
                         {
                             cutters = got;
